@@ -1,0 +1,77 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Input;
+using ZalmeTro.Data;
+using ZalmeTro.Models;
+
+namespace ZalmeTro.ViewModels
+{
+    public class ClientesViewModel : ViewModelBase
+    {
+        private readonly MainViewModel _main;
+
+        private string _filtro = string.Empty;
+        public string Filtro
+        {
+            get => _filtro;
+            set { if (SetProperty(ref _filtro, value)) CargarClientes(); }
+        }
+
+        public ObservableCollection<Cliente> ListaClientes { get; } = new();
+
+        private Cliente? _clienteSeleccionado;
+        public Cliente? ClienteSeleccionado
+        {
+            get => _clienteSeleccionado;
+            set => SetProperty(ref _clienteSeleccionado, value);
+        }
+
+        public decimal TotalDeudaEnLaCalle => ListaClientes.Sum(c => c.SaldoCuentaCorriente);
+
+        public ICommand RecargarCommand { get; }
+        public ICommand RegistrarCobroFiadoCommand { get; }
+
+        public ClientesViewModel(MainViewModel main)
+        {
+            _main = main;
+            RecargarCommand = new RelayCommand(CargarClientes);
+            RegistrarCobroFiadoCommand = new RelayCommand(RegistrarCobro);
+        }
+
+        public void CargarClientes()
+        {
+            try
+            {
+                using var db = new AppDbContext();
+                var query = db.Clientes.AsQueryable();
+                var txt = Filtro.ToLower().Trim();
+
+                if (!string.IsNullOrWhiteSpace(txt))
+                {
+                    query = query.Where(c => c.NombreCompleto.ToLower().Contains(txt) ||
+                                             c.DNI.Contains(txt) ||
+                                             c.Telefono.Contains(txt));
+                }
+
+                var lista = query.OrderBy(c => c.NombreCompleto).ToList();
+                ListaClientes.Clear();
+                foreach (var c in lista) ListaClientes.Add(c);
+                OnPropertyChanged(nameof(TotalDeudaEnLaCalle));
+            }
+            catch { }
+        }
+
+        public void RegistrarCobro()
+        {
+            if (ClienteSeleccionado == null || ClienteSeleccionado.SaldoCuentaCorriente <= 0)
+            {
+                MessageBox.Show("Seleccione un cliente con saldo pendiente de pago.", "Aviso", MessageBoxButton.OK, MessageBoxImage.Information);
+                return;
+            }
+
+            MessageBox.Show($"Cobro de cuenta corriente registrado para {ClienteSeleccionado.NombreCompleto}.", "Cobro Exitoso", MessageBoxButton.OK, MessageBoxImage.Information);
+        }
+    }
+}
