@@ -1,0 +1,24 @@
+using ZalmeTro.Data;
+
+namespace ZalmeTro.Tests;
+
+public class StartupDatabaseTests
+{
+    [Fact]
+    public void StartupCreatesAndSeedsTheDatabaseOnce()
+    {
+        TestEnvironment.DeleteDatabase();
+
+        TestEnvironment.RunStartup();
+        TestEnvironment.RunStartup();
+
+        using var db = new AppDbContext();
+        Assert.Equal(2, db.Usuarios.Count());
+        Assert.Equal(1, db.Configuraciones.Count());
+        Assert.Equal(9, db.Categorias.Count());
+        Assert.Equal(8, db.Marcas.Count());
+        Assert.Equal(5, db.Articulos.Count());
+        Assert.Equal(30, db.ArticuloVariantes.Count());
+        Assert.Equal(3, db.Clientes.Count());
+    }
+}
