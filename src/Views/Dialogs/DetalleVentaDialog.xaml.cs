@@ -154,7 +154,10 @@ namespace ZalmeTro.Views.Dialogs
                             FechaHora = DateTime.Now,
                             Tipo = "Egreso",
                             Concepto = "Devolución / Anulación Ticket #" + ventaDb.NumeroTicket,
-                            Monto = montoDevuelto
+                            Monto = montoDevuelto,
+                            // The dialog has no logged-in user, so the refund is recorded under
+                            // the user who opened the session.
+                            UsuarioId = caja.UsuarioAperturaId
                         });
                         caja.TotalEgresosVarios += montoDevuelto;
                     }
