@@ -135,6 +135,33 @@ namespace ZalmeTro.ViewModels
                 var printDialog = new PrintDialog();
                 if (printDialog.ShowDialog() == true)
                 {
+                    using var db = new AppDbContext();
+                    var config = db.Configuraciones.FirstOrDefault() ?? new ConfiguracionComercio();
+                    // The format reads width x height in millimetres, e.g. "50x30mm" gives 50 x 30.
+                    var medidas = FormatoSeleccionado.Replace("mm", "").Split('x');
+                    double ancho = double.Parse(medidas[0], System.Globalization.CultureInfo.InvariantCulture);
+                    double alto = double.Parse(medidas[1], System.Globalization.CultureInfo.InvariantCulture);
+
+                    // One printed visual per copy, so a row with 2 copies prints twice.
+                    foreach (var row in aImprimir)
+                    {
+                        var item = new BarcodeLabelItem
+                        {
+                            NombreComercio = config.NombreComercio,
+                            Descripcion = row.Descripcion,
+                            Marca = row.Marca,
+                            Talle = row.Talle,
+                            Color = row.Color,
+                            Precio = row.Precio,
+                            CodigoBarras = row.CodigoBarras,
+                            Copias = row.Copias
+                        };
+                        for (int i = 0; i < row.Copias; i++)
+                        {
+                            printDialog.PrintVisual(BarcodeLabelService.RenderLabelVisual(item, ancho, alto), $"Etiqueta {row.CodigoBarras}");
+                        }
+                    }
+
                     MessageBox.Show($"✓ Se han enviado {aImprimir.Sum(s => s.Copias)} etiquetas a la impresora.", "Impresión Iniciada", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
             }
