@@ -21,6 +21,8 @@ namespace ZalmeTro.ViewModels
         private decimal _montoApertura;
         private decimal _montoCierreContado;
         private MovimientoCaja? _movimientoSeleccionado;
+        private decimal _montoGasto;
+        private string _conceptoGasto = string.Empty;
 
         public bool HayCajaAbierta => SesionActual != null;
         public bool CajaCerrada => SesionActual == null;
@@ -65,6 +67,18 @@ namespace ZalmeTro.ViewModels
             set => SetProperty(ref _movimientoSeleccionado, value);
         }
 
+        public decimal MontoGasto
+        {
+            get => _montoGasto;
+            set => SetProperty(ref _montoGasto, value);
+        }
+
+        public string ConceptoGasto
+        {
+            get => _conceptoGasto;
+            set => SetProperty(ref _conceptoGasto, value);
+        }
+
         /// <summary>
         /// Expected cash = opening float + cash sales + other income − other expenses. Example:
         /// 1000 + 5000 + 200 − 300 = 5900. With no open session every part is 0.
@@ -91,6 +105,7 @@ namespace ZalmeTro.ViewModels
             _main = main;
             AbrirCajaCommand = new RelayCommand(AbrirCaja);
             CerrarCajaCommand = new RelayCommand(CerrarCaja);
+            RegistrarGastoCommand = new RelayCommand(RegistrarGasto);
             RecargarCommand = new RelayCommand(CargarEstadoCaja);
             BuscarTicketCommand = new RelayCommand(BuscarTicket);
             VerDetalleMovimientoCommand = new RelayCommand(VerDetalleMovimiento);
@@ -206,6 +221,45 @@ namespace ZalmeTro.ViewModels
                     CargarEstadoCaja();
                     MessageBox.Show($"✓ Caja cerrada exitosamente.\nComprobante de Arqueo Z impreso.\nBackup de seguridad creado en:\n{backupPath}", "Caja Cerrada", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Error: " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+        }
+
+        /// <summary>
+        /// Records cash taken out of the drawer as an "Egreso" of the open session, which lowers
+        /// TotalEfectivoEsperado by the amount.
+        /// </summary>
+        public void RegistrarGasto()
+        {
+            try
+            {
+                using var db = new AppDbContext();
+                var ses = db.CajaSesiones.FirstOrDefault(c => c.Estado == "Abierta");
+                if (ses == null || MontoGasto <= 0)
+                {
+                    MessageBox.Show("Abra la caja e ingrese un monto mayor a cero para registrar el gasto.", "Aviso", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
+
+                db.MovimientosCaja.Add(new MovimientoCaja
+                {
+                    CajaSesionId = ses.Id,
+                    FechaHora = DateTime.Now,
+                    Tipo = "Egreso",
+                    Concepto = ConceptoGasto,
+                    Monto = MontoGasto,
+                    MetodoPago = "Efectivo",
+                    UsuarioId = _main.UsuarioActual.Id
+                });
+                ses.TotalEgresosVarios += MontoGasto;
+                db.SaveChanges();
+
+                MontoGasto = 0;
+                ConceptoGasto = string.Empty;
+                CargarEstadoCaja();
             }
             catch (Exception ex)
             {
