@@ -71,7 +71,40 @@ namespace ZalmeTro.ViewModels
                 return;
             }
 
-            MessageBox.Show($"Cobro de cuenta corriente registrado para {ClienteSeleccionado.NombreCompleto}.", "Cobro Exitoso", MessageBoxButton.OK, MessageBoxImage.Information);
+            try
+            {
+                using var db = new AppDbContext();
+                var cli = db.Clientes.FirstOrDefault(c => c.Id == ClienteSeleccionado.Id);
+                if (cli == null) return;
+
+                // The whole outstanding balance is settled in cash; with a register session open
+                // the money enters the drawer as an "Ingreso".
+                decimal monto = cli.SaldoCuentaCorriente;
+                cli.SaldoCuentaCorriente = 0;
+                var caja = db.CajaSesiones.FirstOrDefault(c => c.Estado == "Abierta");
+                if (caja != null)
+                {
+                    db.MovimientosCaja.Add(new MovimientoCaja
+                    {
+                        CajaSesionId = caja.Id,
+                        FechaHora = DateTime.Now,
+                        Tipo = "Ingreso",
+                        Concepto = $"Cobro cuenta corriente - {cli.NombreCompleto}",
+                        Monto = monto,
+                        MetodoPago = "Efectivo",
+                        UsuarioId = _main.UsuarioActual.Id
+                    });
+                    caja.TotalIngresosVarios += monto;
+                }
+                db.SaveChanges();
+
+                MessageBox.Show($"Cobro de cuenta corriente registrado para {ClienteSeleccionado.NombreCompleto}.", "Cobro Exitoso", MessageBoxButton.OK, MessageBoxImage.Information);
+                CargarClientes();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Error al registrar el cobro: " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
     }
 }
