@@ -357,6 +357,24 @@ public class PosViewModel : ViewModelBase
         {
             using var db = new AppDbContext();
 
+            // With no stored shop settings, the ticket prints with a default
+            // ConfiguracionComercio.
+            var config = db.Configuraciones.FirstOrDefault() ?? new ConfiguracionComercio();
+            // With sales without stock turned off, a line asking for more than its variant holds
+            // refuses the whole sale before anything is saved, and the cart stays as it is.
+            if (!config.PermitirVentasSinStock)
+            {
+                foreach (var item in Carrito)
+                {
+                    var stock = db.ArticuloVariantes.Where(v => v.Id == item.ArticuloVarianteId).Select(v => (int?)v.StockActual).FirstOrDefault();
+                    if (stock.HasValue && item.Cantidad > stock.Value)
+                    {
+                        System.Windows.MessageBox.Show($"No hay stock suficiente de '{item.Descripcion}' (Talle {item.Talle}, Color {item.Color}): disponible {stock.Value}, solicitado {item.Cantidad}.", "Stock insuficiente", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+                        return false;
+                    }
+                }
+            }
+
             // Reuses whichever session is marked "Abierta"; only when none exists is one opened
             // here, starting at zero cash and owned by the current user.
             var sesion = db.CajaSesiones.FirstOrDefault(sx => sx.Estado == "Abierta");
@@ -413,9 +431,9 @@ public class PosViewModel : ViewModelBase
                     PrecioUnitario = item.PrecioUnitario
                 });
 
-                // Stock is lowered by the sold quantity without checking StockDisponible, so
-                // StockActual can go negative. A variant that is no longer in the database is sold
-                // without any stock change.
+                // Stock is lowered by the sold quantity; it can go negative only when
+                // PermitirVentasSinStock is on (checked above). A variant that is no longer in the
+                // database is sold without any stock change.
                 var variante = db.ArticuloVariantes.FirstOrDefault(v => v.Id == item.ArticuloVarianteId);
                 if (variante != null)
                 {
@@ -432,6 +450,8 @@ public class PosViewModel : ViewModelBase
                 if (dbCli != null)
                 {
                     dbCli.SaldoCuentaCorriente += ctaCte;
+                    // Keeps the selected customer's balance current for the next credit limit check.
+                    ClienteSeleccionado.SaldoCuentaCorriente = dbCli.SaldoCuentaCorriente;
                 }
             }
 
@@ -469,9 +489,6 @@ public class PosViewModel : ViewModelBase
 
             db.SaveChanges();
 
-            // With no stored shop settings, the ticket prints with a default
-            // ConfiguracionComercio.
-            var config = db.Configuraciones.FirstOrDefault() ?? new ConfiguracionComercio();
             PrintService.ImprimirTicket(venta, config);
 
             // Cart and amounts are reset only after the sale is saved and printed; any exception
