@@ -304,9 +304,9 @@ namespace ZalmeTro.Data
                 EnsureColumn(db, "Articulos", "FotoUrl", "TEXT DEFAULT ''");
                 EnsureColumn(db, "Articulos", "PrecioMayorista", "REAL DEFAULT 0");
                 EnsureColumn(db, "Articulos", "Activo", "INTEGER DEFAULT 1");
-                // NULL for every existing variant, so a variant without its own price is told
-                // apart from one priced at 0.
-                EnsureColumn(db, "ArticuloVariantes", "PrecioEspecifico", "REAL NULL");
+                // 0 for every existing variant, which the model reads as "inherits the article's
+                // price"; PrecioEspecifico is not nullable, so a NULL would fail every variant read.
+                EnsureColumn(db, "ArticuloVariantes", "PrecioEspecifico", "REAL DEFAULT 0");
                 EnsureColumn(db, "ArticuloVariantes", "Activo", "INTEGER DEFAULT 1");
                 // Nullable with no default, so cash movements recorded before this column existed
                 // read VentaId as NULL.
