@@ -20,7 +20,7 @@ internal static class TestEnvironment
     internal static void Init()
     {
         Root = Path.Combine(Path.GetTempPath(), "zalmetro-tests-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(Root);
+        Directory.CreateDirectory(Path.Combine(Root, "ZalmeTro"));
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Root);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Root);
     }
@@ -33,7 +33,6 @@ internal static class TestEnvironment
     public static void DeleteDatabase()
     {
         SqliteConnection.ClearAllPools();
-        Directory.CreateDirectory(AppFolder);
         foreach (var suffix in new[] { "", "-wal", "-shm" })
         {
             File.Delete(AppDbContext.DbPath + suffix);
