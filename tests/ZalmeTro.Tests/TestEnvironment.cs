@@ -23,6 +23,11 @@ internal static class TestEnvironment
         Directory.CreateDirectory(Path.Combine(Root, "ZalmeTro"));
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Root);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Root);
+        AppDomain.CurrentDomain.ProcessExit += (_, _) =>
+        {
+            SqliteConnection.ClearAllPools();
+            try { Directory.Delete(Root, true); } catch (IOException) { }
+        };
     }
 
     public static string AppFolder => Path.Combine(Root, "ZalmeTro");
