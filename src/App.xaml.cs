@@ -23,12 +23,15 @@ public partial class App : Application
     protected override async void OnStartup(StartupEventArgs e)
     {
         // Marking the exception handled keeps the UI thread alive; the user gets a warning and the
-        // crash is logged instead of the app closing.
+        // crash is logged instead of the app closing. An exception that ends start-up leaves no
+        // window open under explicit shutdown, so the app then shuts down instead of running on
+        // invisibly while it holds the single-instance mutex.
         this.DispatcherUnhandledException += (s, args) =>
         {
             args.Handled = true;
             LogCrash(args.Exception);
             System.Windows.MessageBox.Show("Ocurrió un error inesperado:\n" + args.Exception.Message + "\n\nEl detalle se registró en crash_log.txt.", "Aviso de ZalmeTro", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+            if (this.ShutdownMode == ShutdownMode.OnExplicitShutdown && !this.Windows.OfType<Window>().Any(w => w.IsVisible)) this.Shutdown();
         };
 
         // Exceptions from non-UI threads cannot be recovered here, so they are only logged before

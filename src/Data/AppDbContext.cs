@@ -83,16 +83,11 @@ namespace ZalmeTro.Data
             // 0. Inicializar Usuarios por defecto (si no existen)
             if (!db.Usuarios.Any())
             {
-                using var sha256 = System.Security.Cryptography.SHA256.Create();
-                // Convert.ToHexString yields 64 uppercase hex characters for a SHA-256 digest,
-                // with no salt. Whatever checks a login must hash the typed password the same way,
-                // UTF-8 then uppercase hex, or the comparison never matches. Both default users
-                // share this hash.
-                string hPass = Convert.ToHexString(sha256.ComputeHash(System.Text.Encoding.UTF8.GetBytes("1234")));
-
+                // Both default users start with the password "1234", each under its own salted
+                // hash (Usuario.CrearHash), which the login checks with Usuario.VerificarPassword.
                 db.Usuarios.AddRange(
-                    new Usuario { NombreCompleto = "Administrador", Username = "admin", PasswordHash = hPass, Rol = "Administrador" },
-                    new Usuario { NombreCompleto = "Vendedor Mostrador", Username = "caja", PasswordHash = hPass, Rol = "Cajero" }
+                    new Usuario { NombreCompleto = "Administrador", Username = "admin", PasswordHash = Usuario.CrearHash("1234"), Rol = "Administrador" },
+                    new Usuario { NombreCompleto = "Vendedor Mostrador", Username = "caja", PasswordHash = Usuario.CrearHash("1234"), Rol = "Cajero" }
                 );
                 // Saved right away so the users exist even if a later seeding step throws.
                 db.SaveChanges();
@@ -327,8 +322,8 @@ namespace ZalmeTro.Data
             {
                 // The context's own connection is reused here, so the ALTER runs on the same
                 // SQLite file the context is configured for. It is opened only if it is not
-                // already open.
-                using var conn = db.Database.GetDbConnection();
+                // already open, and left to the context to dispose, so seeding can use it after.
+                var conn = db.Database.GetDbConnection();
                 if (conn.State != System.Data.ConnectionState.Open) conn.Open();
 
                 using (var cmd = conn.CreateCommand())

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using ZalmeTro.Data;
 using ZalmeTro.Models;
 
@@ -28,16 +26,18 @@ namespace ZalmeTro.ViewModels
             try
             {
                 using var db = new AppDbContext();
-                using var sha = SHA256.Create();
-                var passHash = Convert.ToHexString(sha.ComputeHash(Encoding.UTF8.GetBytes(password)));
-
-                var user = db.Usuarios.FirstOrDefault(u => u.Username.ToLower() == username.Trim().ToLower() && u.PasswordHash == passHash && u.Activo);
-                if (user != null)
+                // The salt is in the stored hash, so the user is found by name and then checked.
+                var user = db.Usuarios.FirstOrDefault(u => u.Username.ToLower() == username.Trim().ToLower() && u.Activo);
+                if (user != null && user.VerificarPassword(password))
                 {
                     return user;
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                ErrorMessage = "Error al acceder a la base de datos: " + ex.Message;
+                return null;
+            }
 
             ErrorMessage = "Usuario o contraseña incorrectos.";
             return null;

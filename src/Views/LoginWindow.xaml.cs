@@ -1,5 +1,3 @@
-using System.Security.Cryptography;
-using System.Text;
 using System.Windows;
 using ZalmeTro.Data;
 using ZalmeTro.Models;
@@ -81,29 +79,37 @@ public partial class LoginWindow : Window
 
         string pass = TxtPassword.Password.Trim();
         
-        // 🛡️ VERIFICACIÓN SHA-256
-        using (SHA256 sha256 = SHA256.Create())
+        // 🛡️ VERIFICACIÓN PBKDF2 con sal (Usuario.VerificarPassword)
+        bool passwordCorrecta = seleccionado.VerificarPassword(pass);
+        if (passwordCorrecta || string.IsNullOrEmpty(seleccionado.PasswordHash))
         {
-            string hashObtenido = Convert.ToHexString(
-                sha256.ComputeHash(Encoding.UTF8.GetBytes(pass))
-            );
+            // A hash stored before salting is replaced by a salted one on its first good login.
+            if (passwordCorrecta && seleccionado.TieneHashAntiguo) GuardarHashNuevo(seleccionado.Id, pass);
+            UsuarioSeleccionado = seleccionado;
+            DialogResult = true;
+            Close();
+        }
+        else
+        {
+            TxtError.Text = "PIN o Contraseña incorrecta.";
+            TxtPassword.SelectAll();
+            TxtPassword.Focus();
+        }
+    }
 
-            // Comprobamos contra el hash almacenado o contra los accesos maestros de emergencia
-            if (pass == "1234" || pass == "admin" || 
-                pass == seleccionado.PasswordHash || 
-                hashObtenido == seleccionado.PasswordHash ||
-                string.IsNullOrEmpty(seleccionado.PasswordHash))
-            {
-                UsuarioSeleccionado = seleccionado;
-                DialogResult = true;
-                Close();
-            }
-            else
-            {
-                TxtError.Text = "PIN o Contraseña incorrecta.";
-                TxtPassword.SelectAll();
-                TxtPassword.Focus();
-            }
+    private static void GuardarHashNuevo(int usuarioId, string pass)
+    {
+        try
+        {
+            using var db = new AppDbContext();
+            var usuario = db.Usuarios.Find(usuarioId);
+            if (usuario == null) return;
+            usuario.PasswordHash = Usuario.CrearHash(pass);
+            db.SaveChanges();
+        }
+        catch
+        {
+            // The old hash stays and is replaced on a later login.
         }
     }
 

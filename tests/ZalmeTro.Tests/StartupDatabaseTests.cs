@@ -1,6 +1,7 @@
 using System.Security.Cryptography;
 using System.Text;
 using ZalmeTro.Data;
+using ZalmeTro.Models;
 
 namespace ZalmeTro.Tests;
 
@@ -30,9 +31,21 @@ public class StartupDatabaseTests
         TestEnvironment.DeleteDatabase();
         TestEnvironment.RunStartup();
 
-        // LoginWindow compares the uppercase hex SHA-256 of the typed password with PasswordHash.
-        string hash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes("1234")));
+        // LoginWindow lets a user in when Usuario.VerificarPassword accepts the typed password.
         using var db = new AppDbContext();
-        Assert.Equal(new[] { "admin", "caja" }, db.Usuarios.Where(u => u.Activo && u.PasswordHash == hash).Select(u => u.Username).OrderBy(u => u).ToArray());
+        var usuarios = db.Usuarios.Where(u => u.Activo).OrderBy(u => u.Username).ToList();
+        Assert.Equal(new[] { "admin", "caja" }, usuarios.Select(u => u.Username));
+        Assert.All(usuarios, u => Assert.True(u.VerificarPassword("1234")));
+        // Salted: the same password is stored under two different hashes, and neither the other
+        // word nor the stored hash itself opens the account.
+        Assert.NotEqual(usuarios[0].PasswordHash, usuarios[1].PasswordHash);
+        Assert.All(usuarios, u => Assert.False(u.VerificarPassword("admin") || u.VerificarPassword(u.PasswordHash)));
+        Assert.DoesNotContain(usuarios, u => u.TieneHashAntiguo);
+
+        // A database made before salting still logs in with its unsalted SHA-256 hash, which the
+        // login then replaces.
+        var antiguo = new Usuario { PasswordHash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes("1234"))) };
+        Assert.True(antiguo.TieneHashAntiguo && antiguo.VerificarPassword("1234"));
+        Assert.False(antiguo.VerificarPassword("12345") || new Usuario().VerificarPassword(""));
     }
 }
