@@ -138,9 +138,9 @@ namespace ZalmeTro.ViewModels
                 OnPropertyChanged(nameof(HayCajaAbierta));
                 OnPropertyChanged(nameof(CajaCerrada));
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Ignorar errores de consulta
+                MessageBox.Show("Error al cargar el estado de la caja: " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -199,9 +199,12 @@ namespace ZalmeTro.ViewModels
                     ses.Observaciones = ObservacionesCierre;
                     ses.Estado = "Cerrada";
                     // The closure is saved before printing and backup, so a failure in either
-                    // leaves the session closed. The error message then appears while the screen
-                    // still shows the old session, since nothing reloads it.
+                    // leaves the session closed; the flag and the screen follow it right away.
                     db.SaveChanges();
+                    _main.CajaAbierta = false;
+                    // Reloading finds no open session, which clears SesionActual, the movement
+                    // list and all totals.
+                    CargarEstadoCaja();
 
                     // Cargar configuración y movimientos de caja para el comprobante
                     var conf = db.Configuraciones.FirstOrDefault() ?? new ConfiguracionComercio();
@@ -215,10 +218,6 @@ namespace ZalmeTro.ViewModels
                     // Crear backup automático de la base de datos luego de cerrar turno
                     string backupPath = ZalmeTro.Services.BackupService.CreateAutoBackup();
 
-                    _main.CajaAbierta = false;
-                    // Reloading finds no open session, which clears SesionActual, the movement
-                    // list and all totals.
-                    CargarEstadoCaja();
                     MessageBox.Show($"✓ Caja cerrada exitosamente.\nComprobante de Arqueo Z impreso.\nBackup de seguridad creado en:\n{backupPath}", "Caja Cerrada", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
             }
@@ -328,9 +327,9 @@ namespace ZalmeTro.ViewModels
                     if (match.Success)
                     {
                         string numTicket = match.Groups[1].Value;
-                        // The Contains condition can also match longer ticket numbers that include
-                        // this one, and the first match is the one opened.
-                        venta = db.Ventas.FirstOrDefault(v => v.NumeroTicket == numTicket || v.NumeroTicket.Contains(numTicket));
+                        // The exact number wins; only without it is a longer ticket number that
+                        // includes this one opened.
+                        venta = db.Ventas.FirstOrDefault(v => v.NumeroTicket == numTicket) ?? db.Ventas.FirstOrDefault(v => v.NumeroTicket.Contains(numTicket));
                     }
                 }
 

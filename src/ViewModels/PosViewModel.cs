@@ -236,7 +236,10 @@ public class PosViewModel : ViewModelBase
             // Select default customer if exists
             ClienteSeleccionado = ListaClientes.FirstOrDefault();
         }
-        catch { }
+        catch (Exception ex)
+        {
+            System.Windows.MessageBox.Show("Error al cargar clientes: " + ex.Message, "Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+        }
     }
 
     public void BuscarPrendas()
@@ -245,6 +248,7 @@ public class PosViewModel : ViewModelBase
         if (string.IsNullOrWhiteSpace(BusquedaTexto) || BusquedaTexto.Length < 2)
         {
             SugerenciasVariantes.Clear();
+            OnPropertyChanged(nameof(TieneSugerencias));
             return;
         }
 
@@ -272,7 +276,11 @@ public class PosViewModel : ViewModelBase
             SugerenciasVariantes.Clear();
             foreach (var r in resultados) SugerenciasVariantes.Add(r);
         }
-        catch { }
+        catch
+        {
+            // A failed query shows no suggestions rather than those of an earlier text.
+            SugerenciasVariantes.Clear();
+        }
         // Raised even after a failed query, so the suggestion panel still matches whatever the
         // collection holds.
         OnPropertyChanged(nameof(TieneSugerencias));
@@ -334,7 +342,10 @@ public class PosViewModel : ViewModelBase
                 AgregarVarianteAlCarrito(SugerenciasVariantes.First());
             }
         }
-        catch { }
+        catch (Exception ex)
+        {
+            System.Windows.MessageBox.Show("Error al buscar el código: " + ex.Message, "Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+        }
     }
 
     public void CalcularTotales()
@@ -350,6 +361,14 @@ public class PosViewModel : ViewModelBase
         if (!Carrito.Any())
         {
             System.Windows.MessageBox.Show("El carrito está vacío. Agregue prendas para vender.", "Aviso", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+            return false;
+        }
+
+        // Cash must cover the total: an amount received below it is refused before anything is
+        // saved, so the sale is never booked as fully paid in cash.
+        if (metodoPago == "Efectivo" && montoAbonado < Total)
+        {
+            System.Windows.MessageBox.Show($"El monto recibido (${montoAbonado:N0}) es menor al total a cobrar (${Total:N0}).", "Monto insuficiente", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
             return false;
         }
 
@@ -471,8 +490,9 @@ public class PosViewModel : ViewModelBase
             }
 
             db.Ventas.Add(venta);
-            // First save assigns venta.Id, which the cash movement below needs. If the second save
-            // fails, the sale and stock change stay committed without a movement.
+            // First save assigns venta.Id, which the cash movement below needs. Both saves commit
+            // together, so if either fails nothing of the sale is stored and the cart is kept.
+            using var transaccion = db.Database.BeginTransaction();
             db.SaveChanges();
 
             db.MovimientosCaja.Add(new MovimientoCaja
@@ -488,11 +508,21 @@ public class PosViewModel : ViewModelBase
             });
 
             db.SaveChanges();
+            transaccion.Commit();
 
-            PrintService.ImprimirTicket(venta, config);
+            // The sale is stored from here on, so a printing failure only warns: keeping the cart
+            // would let the same sale be charged and saved again.
+            try
+            {
+                PrintService.ImprimirTicket(venta, config);
+            }
+            catch (Exception ex)
+            {
+                System.Windows.MessageBox.Show("La venta se registró, pero no se pudo imprimir el ticket: " + ex.Message, "Aviso de Impresión", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+            }
 
-            // Cart and amounts are reset only after the sale is saved and printed; any exception
-            // keeps the cart so the sale can be retried.
+            // Cart and amounts are reset once the sale is saved; an exception before that keeps
+            // the cart so the sale can be retried.
             Carrito.Clear();
             MontoRecibido = 0;
             DescuentoPorcentaje = 0;

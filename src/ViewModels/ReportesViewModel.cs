@@ -154,9 +154,8 @@ public class ReportesViewModel : ViewModelBase
 
             // Top prendas
             TopPrendas.Clear();
-            // Grouping and ranking use every loaded sale, including cancelled and returned ones,
-            // unlike the totals above.
-            var groupedPr = ventasDbList.SelectMany(v => v.Detalles)
+            // Grouping and ranking leave out cancelled and returned sales, like the totals above.
+            var groupedPr = ventasValidas.SelectMany(v => v.Detalles)
                 .GroupBy(it => $"{it.Descripcion} [{it.Talle}/{it.Color}]")
                 .Select(g => new ReporteFilaPrenda
                 {
@@ -166,18 +165,16 @@ public class ReportesViewModel : ViewModelBase
                     Ganancia = g.Sum(x => x.Subtotal * 0.40m)
                 })
                 .OrderByDescending(x => x.Cantidad)
-                .Take(25)
                 .ToList();
 
-            foreach (var g in groupedPr) TopPrendas.Add(g);
-            // Sums only the 25 ranked rows, so items outside the top 25 add nothing to
-            // TotalGanancia.
-            TotalGanancia = TopPrendas.Sum(p => p.Ganancia);
+            foreach (var g in groupedPr.Take(25)) TopPrendas.Add(g);
+            // Every garment of the valid sales counts, not only the 25 ranked rows.
+            TotalGanancia = groupedPr.Sum(p => p.Ganancia);
 
             // Ventas por Día
             VentasPorDia.Clear();
-            // One row per calendar day; Cantidad counts sales (tickets), not units.
-            var groupedDias = ventasDbList.GroupBy(v => v.FechaHora.Date)
+            // One row per calendar day of valid sales; Cantidad counts sales (tickets), not units.
+            var groupedDias = ventasValidas.GroupBy(v => v.FechaHora.Date)
                 .OrderByDescending(g => g.Key)
                 .Select(g => new ReporteFilaPrenda
                 {

@@ -73,14 +73,19 @@ namespace ZalmeTro.Views.Dialogs
 
                 string clean = txt.Replace("#", "").Trim();
 
-                // 1. Buscar exacto o por contiene
-                var venta = db.Ventas
-                    .FirstOrDefault(v => v.NumeroTicket == clean || v.NumeroTicket.Contains(clean));
+                // 1. Buscar exacto
+                var venta = db.Ventas.FirstOrDefault(v => v.NumeroTicket == clean);
 
                 // 2. Fallback a ID si es numérico
                 if (venta == null && int.TryParse(clean, out int idVenta))
                 {
                     venta = db.Ventas.FirstOrDefault(v => v.Id == idVenta);
+                }
+
+                // 3. Por último, un ticket que contenga el texto
+                if (venta == null)
+                {
+                    venta = db.Ventas.FirstOrDefault(v => v.NumeroTicket.Contains(clean));
                 }
 
                 if (venta == null)

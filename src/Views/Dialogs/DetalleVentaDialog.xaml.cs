@@ -36,12 +36,12 @@ namespace ZalmeTro.Views.Dialogs
                     .Include(v => v.Detalles)
                     .FirstOrDefault(v => v.Id == _ventaId);
 
-                // Close is called from inside the constructor when the sale is missing; the caller
-                // still receives the window instance.
+                // When the sale is missing the window closes as soon as it is shown, so the caller's
+                // ShowDialog returns instead of failing on a window closed in the constructor.
                 if (_venta == null)
                 {
                     MessageBox.Show("No se encontró la venta seleccionada.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-                    Close();
+                    Loaded += (s, e) => Close();
                     return;
                 }
 
@@ -120,6 +120,13 @@ namespace ZalmeTro.Views.Dialogs
                 // A sale deleted since the dialog opened ends the action silently, with nothing
                 // changed and no message.
                 if (ventaDb == null) return;
+                // The stored state is checked again, so a sale returned meanwhile from another
+                // dialog is not restocked and refunded a second time.
+                if (ventaDb.Estado == "Anulada" || ventaDb.Estado == "Devolucion")
+                {
+                    MessageBox.Show($"El Ticket #{ventaDb.NumeroTicket} ya fue anulado o devuelto.", "Aviso", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
 
                 // 1. Reintegrar stock
                 foreach (var det in ventaDb.Detalles)
