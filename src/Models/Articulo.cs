@@ -57,8 +57,8 @@ namespace ZalmeTro.Models
             : "-";
 
         /// <summary>
-        /// Counts only active variants. The store sync sums every variant, so the two totals can
-        /// differ. Example: active stock 3 plus inactive stock 2 gives 3 here and 5 in the sync.
+        /// Counts only active variants, as the store sync does. Example: active stock 3 plus
+        /// inactive stock 2 gives 3.
         /// </summary>
         [NotMapped]
         public int StockTotal => Variantes != null && Variantes.Any(v => v.Activo)
@@ -96,5 +96,17 @@ namespace ZalmeTro.Models
         /// If Articulo is not loaded, the description part comes out empty.
         /// </summary>
         public string DisplayNombre => $"{Articulo?.Descripcion} - Talle: {Talle} | Color: {Color}";
+
+        /// <summary>
+        /// A new EAN-13 barcode: "779", nine random digits and the check digit, for which the
+        /// digits are weighted 1, 3, 1, 3... from the left. It is not checked against existing
+        /// barcodes.
+        /// </summary>
+        public static string GenerarCodigoBarras(System.Random rng)
+        {
+            string codigo = "779" + rng.Next(100000000, 999999999);
+            int suma = codigo.Select((c, i) => (c - '0') * (i % 2 == 0 ? 1 : 3)).Sum();
+            return codigo + (10 - suma % 10) % 10;
+        }
     }
 }

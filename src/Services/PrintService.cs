@@ -126,12 +126,15 @@ namespace ZalmeTro.Services
                     // example, Id 42 gives "ART-000042".
                     string code = !string.IsNullOrWhiteSpace(v.CodigoBarras) ? v.CodigoBarras : $"ART-{v.Id:D6}";
 
-                    Font fontHeader = new Font("Arial", 7f, FontStyle.Bold);
-                    Font fontDesc = new Font("Arial", 8f, FontStyle.Bold);
-                    Font fontMeta = new Font("Arial", 7.5f, FontStyle.Bold);
-                    Font fontPrecio = new Font("Arial", 13.5f, FontStyle.Bold);
-                    Font fontCode = new Font("Lucida Console", 8f, FontStyle.Regular);
-                    Font fontFoot = new Font("Arial", 6f, FontStyle.Italic);
+                    // Fonts and brush hold GDI handles, released at the end of each page.
+                    using Font fontHeader = new Font("Arial", 7f, FontStyle.Bold);
+                    using Font fontDesc = new Font("Arial", 8f, FontStyle.Bold);
+                    using Font fontMeta = new Font("Arial", 7.5f, FontStyle.Bold);
+                    using Font fontPrecio = new Font("Arial", 13.5f, FontStyle.Bold);
+                    using Font fontCode = new Font("Lucida Console", 8f, FontStyle.Regular);
+                    using Font fontFoot = new Font("Arial", 6f, FontStyle.Italic);
+                    using Font fontBarras = new Font("Arial", 9.5f, FontStyle.Bold);
+                    using var fondoDetalle = new SolidBrush(Color.FromArgb(240, 240, 245));
 
                     // All coordinates are fixed in the page's default units for a small label.
                     // Changing the box size means moving every element below.
@@ -140,10 +143,10 @@ namespace ZalmeTro.Services
                     g.DrawLine(Pens.LightGray, 6, 17, 180, 17);
                     // The description is cut to 24 characters to fit the label box.
                     g.DrawString(descripcion.Length > 24 ? descripcion.Substring(0, 24) : descripcion, fontDesc, Brushes.Black, 6, 20);
-                    g.FillRectangle(new SolidBrush(Color.FromArgb(240, 240, 245)), 6, 35, 175, 16);
+                    g.FillRectangle(fondoDetalle, 6, 35, 175, 16);
                     g.DrawString(detalle, fontMeta, Brushes.DarkSlateBlue, 10, 37);
                     g.DrawString(precioStr, fontPrecio, Brushes.Black, 6, 54);
-                    g.DrawString("||| || |||| ||| ||||", new Font("Arial", 9.5f, FontStyle.Bold), Brushes.Black, 6, 74);
+                    g.DrawString("||| || |||| ||| ||||", fontBarras, Brushes.Black, 6, 74);
                     g.DrawString(code, fontCode, Brushes.Black, 6, 88);
                     g.DrawString("ZALMETRO", fontFoot, Brushes.DarkGray, 90, 92);
 
@@ -194,9 +197,9 @@ namespace ZalmeTro.Services
                 {
                     Graphics? g = ev.Graphics;
                     if (g == null) return;
-                    Font fontTitle = new Font("Arial", 16f, FontStyle.Bold);
-                    Font fontNormal = new Font("Arial", 10f, FontStyle.Regular);
-                    Font fontBold = new Font("Arial", 10f, FontStyle.Bold);
+                    using Font fontTitle = new Font("Arial", 16f, FontStyle.Bold);
+                    using Font fontNormal = new Font("Arial", 10f, FontStyle.Regular);
+                    using Font fontBold = new Font("Arial", 10f, FontStyle.Bold);
 
                     g.DrawString(config.NombreComercio.ToUpperInvariant(), fontTitle, Brushes.DarkBlue, 50, 50);
                     g.DrawString($"CUIT: {config.CUIT} | Teléfono: {config.Telefono} | Dirección: {config.Direccion}", fontNormal, Brushes.Black, 50, 80);
@@ -243,17 +246,19 @@ namespace ZalmeTro.Services
                 {
                     Graphics? g = ev.Graphics;
                     if (g == null) return;
-                    Font fontTitle = new Font("Arial", 15f, FontStyle.Bold);
-                    Font fontNormal = new Font("Arial", 9f, FontStyle.Regular);
-                    Font fontBold = new Font("Arial", 9.5f, FontStyle.Bold);
-                    Font fontMicro = new Font("Arial", 8.5f, FontStyle.Regular);
+                    using Font fontTitle = new Font("Arial", 15f, FontStyle.Bold);
+                    using Font fontNormal = new Font("Arial", 9f, FontStyle.Regular);
+                    using Font fontBold = new Font("Arial", 9.5f, FontStyle.Bold);
+                    using Font fontMicro = new Font("Arial", 8.5f, FontStyle.Regular);
+                    using Font fontTotalFila = new Font("Arial", 8.5f, FontStyle.Bold);
+                    using var fondoResumen = new SolidBrush(Color.FromArgb(245, 247, 250));
 
                     g.DrawString(config.NombreComercio.ToUpperInvariant(), fontTitle, Brushes.DarkSlateBlue, 40, 40);
                     g.DrawString($"REPORTE EJECUTIVO DE VENTAS ({desde:dd/MM/yyyy} al {hasta:dd/MM/yyyy})", fontBold, Brushes.Black, 40, 68);
                     g.DrawString($"CUIT: {config.CUIT} | Tel: {config.Telefono} | Emisión: {DateTime.Now:dd/MM/yyyy HH:mm}", fontNormal, Brushes.Gray, 40, 88);
                     g.DrawLine(Pens.Black, 40, 108, 760, 108);
 
-                    g.FillRectangle(new SolidBrush(Color.FromArgb(245, 247, 250)), 40, 115, 720, 45);
+                    g.FillRectangle(fondoResumen, 40, 115, 720, 45);
                     g.DrawRectangle(Pens.LightGray, 40, 115, 720, 45);
                     // The average ticket falls back to 0 when there are no tickets, which avoids a
                     // division by zero.
@@ -283,7 +288,7 @@ namespace ZalmeTro.Services
                         g.DrawString(v.FechaHora.ToString("dd/MM/yy HH:mm"), fontMicro, Brushes.Black, 130, rowY);
                         g.DrawString(docName, fontMicro, Brushes.Black, 250, rowY);
                         g.DrawString(v.MetodoPago, fontMicro, Brushes.Black, 430, rowY);
-                        g.DrawString($"${v.Total:N0}", new Font("Arial", 8.5f, FontStyle.Bold), Brushes.DarkGreen, 570, rowY);
+                        g.DrawString($"${v.Total:N0}", fontTotalFila, Brushes.DarkGreen, 570, rowY);
                         // Returns are highlighted in red only when Estado is exactly "Devolucion".
                         g.DrawString(v.Estado, fontMicro, v.Estado == "Devolucion" ? Brushes.Red : Brushes.Black, 680, rowY);
                         rowY += 18;
@@ -343,7 +348,7 @@ namespace ZalmeTro.Services
                     // Both widths currently use the same 8.5 pt font. Only the column count from
                     // GetColumnWidth distinguishes them.
                     bool is58 = anchoTicket == "58mm";
-                    Font fontTicket = new Font("Lucida Console", is58 ? 8.5f : 8.5f, FontStyle.Regular);
+                    using Font fontTicket = new Font("Lucida Console", is58 ? 8.5f : 8.5f, FontStyle.Regular);
                     
                     float x = 5f;
                     float y = 10f;

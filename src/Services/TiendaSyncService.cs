@@ -19,8 +19,9 @@ namespace ZalmeTro.Services
         private static readonly HttpClient _http = new HttpClient { Timeout = TimeSpan.FromSeconds(25) };
 
         /// <summary>
-        /// Returns true on every path: server success, a non-success status, and any exception.
-        /// Each path shows its own message box, so this must run where WPF can show a dialog.
+        /// Returns true only when the server accepts the catalogue; a non-success status or any
+        /// exception returns false. Each path shows its own message box, so this must run where
+        /// WPF can show a dialog.
         /// </summary>
         public static async Task<bool> SincronizarCatalogoTiendaAsync(ConfiguracionComercio config)
         {
@@ -66,7 +67,7 @@ namespace ZalmeTro.Services
                         categoria = a.Categoria?.Nombre ?? "Indumentaria",
                         precio = a.PrecioVenta,
                         precioMayor = a.PrecioMayorista,
-                        stock = a.Variantes.Sum(v => v.StockActual),
+                        stock = a.Variantes.Where(v => v.Activo).Sum(v => v.StockActual),
                         foto = a.FotoUrl,
                         destacado = a.DestacadoEnTienda,
                         variantes = a.Variantes.Where(v => v.Activo).Select(v => new
@@ -97,16 +98,16 @@ namespace ZalmeTro.Services
                 }
                 else
                 {
-                    System.Windows.MessageBox.Show("✓ Datos guardados localmente. La sincronización en la nube se completará cuando haya conexión con el servidor.", "Tienda Web LORVOTRO", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
-                    return true;
+                    System.Windows.MessageBox.Show($"El servidor de la Tienda Online no aceptó el catálogo ({(int)response.StatusCode}). Los datos quedan guardados localmente; vuelva a sincronizar más tarde.", "Tienda Web LORVOTRO", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+                    return false;
                 }
             }
             catch (Exception ex)
             {
                 // Timeouts (25 s), network errors and database errors all land here. The exception
                 // message is shown to the user inside the dialog.
-                System.Windows.MessageBox.Show($"✓ Configuración guardada localmente ({ex.Message}).", "Tienda Web LORVOTRO", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
-                return true;
+                System.Windows.MessageBox.Show($"No se pudo sincronizar el catálogo con la Tienda Online ({ex.Message}). La configuración queda guardada localmente.", "Tienda Web LORVOTRO", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+                return false;
             }
         }
     }

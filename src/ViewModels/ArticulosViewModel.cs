@@ -108,15 +108,16 @@ namespace ZalmeTro.ViewModels
                 // Aplicar filtro inicial
                 AplicarFiltros();
             }
-            catch
+            catch (Exception ex)
             {
-                // Ignorar errores
+                MessageBox.Show("Error al cargar el catálogo: " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
         /// <summary>
         /// Rebuilds ArticulosLista from the database on every call, so each change to text,
-        /// category or brand runs a fresh query. Any exception leaves the previous list on screen.
+        /// category or brand runs a fresh query. An exception is shown and leaves the previous list
+        /// on screen.
         /// </summary>
         public void AplicarFiltros()
         {
@@ -168,9 +169,9 @@ namespace ZalmeTro.ViewModels
                     ArticulosLista.Add(r);
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                // Ignorar errores
+                MessageBox.Show("Error al filtrar prendas: " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

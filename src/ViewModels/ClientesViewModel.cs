@@ -60,7 +60,10 @@ namespace ZalmeTro.ViewModels
                 foreach (var c in lista) ListaClientes.Add(c);
                 OnPropertyChanged(nameof(TotalDeudaEnLaCalle));
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Error al cargar clientes: " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
         public void RegistrarCobro()

@@ -52,14 +52,19 @@ namespace ZalmeTro.ViewModels
         {
             try
             {
-                ImpresorasInstaladas.Clear();
-                foreach (var imp in PrintService.GetImpresorasInstaladas()) ImpresorasInstaladas.Add(imp);
-
+                // The stored settings are read first, so a printer list that fails to load cannot
+                // leave the defaults on screen for a later save to write over them.
                 using var db = new AppDbContext();
                 var conf = db.Configuraciones.FirstOrDefault();
                 if (conf != null) Config = conf;
+
+                ImpresorasInstaladas.Clear();
+                foreach (var imp in PrintService.GetImpresorasInstaladas()) ImpresorasInstaladas.Add(imp);
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Error al cargar la configuración: " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
         private void GuardarConfiguracion()

@@ -118,7 +118,10 @@ namespace ZalmeTro.ViewModels
                     });
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Error al cargar las prendas para etiquetas: " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
         public void ImprimirEtiquetas()

@@ -30,4 +30,18 @@ public class ModelTests
         foreach (var v in articulo.Variantes) v.Activo = false;
         Assert.Equal((0, "-", "-"), (articulo.StockTotal, articulo.TallesDisponibles, articulo.ColoresDisponibles));
     }
+
+    [Fact]
+    public void NewGarmentBarcodesAreEan13WithTheirCheckDigit()
+    {
+        var rng = new Random();
+        for (int n = 0; n < 50; n++)
+        {
+            // NuevaPrendaDialog and EditarPrendaDialog take each new variant's barcode from here.
+            string codigo = ArticuloVariante.GenerarCodigoBarras(rng);
+            Assert.Matches("^779[0-9]{10}$", codigo);
+            // With the check digit, the digits weighted 1, 3, 1, 3... sum to a multiple of 10.
+            Assert.Equal(0, codigo.Select((c, i) => (c - '0') * (i % 2 == 0 ? 1 : 3)).Sum() % 10);
+        }
+    }
 }

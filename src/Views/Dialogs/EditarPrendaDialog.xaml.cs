@@ -38,7 +38,10 @@ namespace ZalmeTro.Views.Dialogs
                     CmbMarca.SelectedValuePath = "Id";
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Error al cargar categorías y marcas: " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
         private void CargarDatosPrenda()
@@ -53,12 +56,12 @@ namespace ZalmeTro.Views.Dialogs
                         .Include(a => a.Variantes)
                         .FirstOrDefault(a => a.Id == _articuloId);
 
-                    // Close is called from within the constructor here, before the window is
-                    // shown.
+                    // The window closes as soon as it is shown, so the caller's ShowDialog returns
+                    // instead of failing on a window closed in the constructor.
                     if (articulo == null)
                     {
                         MessageBox.Show("No se encontró la prenda seleccionada.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-                        this.Close();
+                        Loaded += (s, e) => this.Close();
                         return;
                     }
 
@@ -113,9 +116,9 @@ namespace ZalmeTro.Views.Dialogs
                 costo > 0)
             {
                 // This is markup on cost, not margin on sale price. For example, cost 10000 and
-                // sale 15000 give +50.0%. A sale price below cost shows as "+-20.0%".
+                // sale 15000 give +50.0%. A sale price below cost shows as "-20.0%".
                 decimal margen = ((venta - costo) / costo) * 100;
-                TxtMargen.Text = $"+{margen:F1}%";
+                TxtMargen.Text = $"{margen:+0.0;-0.0;+0.0}%";
             }
             else
             {
@@ -177,12 +180,14 @@ namespace ZalmeTro.Views.Dialogs
 
             var random = new Random();
             string p1 = TxtCodigoEstilo.Text.Trim().ToUpper();
-            // The barcode is "779" followed by a random nine-digit number, 12 digits in all.
-            // Uniqueness against existing barcodes is not checked here.
-            string bar = "779" + random.Next(100000000, 999999999).ToString();
+            // An EAN-13 code, "779" plus nine random digits and the check digit.
+            string bar = ArticuloVariante.GenerarCodigoBarras(random);
             // The SKU is built as STYLE-SIZE-first three letters of the colour, for example
-            // "AB12-M-ROJ". A colour shorter than three characters is used whole.
+            // "AB12-M-ROJ". A colour shorter than three characters is used whole, and one already
+            // in the grid gets a number, as in "AB12-M-ROJ-2".
             string sku = $"{p1}-{talle.ToUpper()}-{color.ToUpper().Substring(0, Math.Min(3, color.Length))}";
+            string skuBase = sku;
+            for (int n = 2; VariantesLista.Any(x => x.SKU == sku); n++) sku = $"{skuBase}-{n}";
 
             var nueva = new ArticuloVariante
             {
@@ -216,9 +221,14 @@ namespace ZalmeTro.Views.Dialogs
 
             string c = (TxtCosto?.Text ?? "0").Replace(".", "").Replace(",", ".");
             string v = (TxtPrecioVenta?.Text ?? "0").Replace(".", "").Replace(",", ".");
-            // A failed parse leaves the value at 0, so unparsable price text is saved as 0.
-            decimal.TryParse(c, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out decimal costo);
-            decimal.TryParse(v, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out decimal venta);
+            // An empty price counts as 0; text that does not parse is refused rather than saved as 0.
+            bool costoOk = decimal.TryParse(c, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out decimal costo) || string.IsNullOrWhiteSpace(c);
+            bool ventaOk = decimal.TryParse(v, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out decimal venta) || string.IsNullOrWhiteSpace(v);
+            if (!costoOk || !ventaOk)
+            {
+                MessageBox.Show("Ingrese el costo y el precio de venta como números válidos.", "Validación", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
 
             try
             {
@@ -235,10 +245,10 @@ namespace ZalmeTro.Views.Dialogs
 
                     articulo.CodigoEstilo = codigo.ToUpper();
                     articulo.Descripcion = desc;
-                    // If nothing is selected, SelectedValue is null and the field is stored as
-                    // null.
-                    articulo.CategoriaId = CmbCategoria.SelectedValue as int?;
-                    articulo.MarcaId = CmbMarca.SelectedValue as int?;
+                    // If nothing is selected (the combos could not load, or hold no entry for the
+                    // stored one), the stored category and brand are kept.
+                    articulo.CategoriaId = CmbCategoria.SelectedValue as int? ?? articulo.CategoriaId;
+                    articulo.MarcaId = CmbMarca.SelectedValue as int? ?? articulo.MarcaId;
                     articulo.PrecioCosto = costo;
                     articulo.PrecioVenta = venta;
                     // An indeterminate checkbox is saved as published.

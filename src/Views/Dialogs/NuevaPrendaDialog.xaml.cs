@@ -101,7 +101,8 @@ public partial class NuevaPrendaDialog : Window
         if (decimal.TryParse(TxtCosto.Text, out var costo) && decimal.TryParse(TxtPrecioVenta.Text, out var venta) && costo > 0)
         {
             var margen = ((venta - costo) / costo) * 100;
-            TxtMargen.Text = $"+{margen:F1}%";
+            // One sign only: "+50.0%" above cost, "-20.0%" below it.
+            TxtMargen.Text = $"{margen:+0.0;-0.0;+0.0}%";
         }
         else
         {
@@ -150,10 +151,17 @@ public partial class NuevaPrendaDialog : Window
             return;
         }
 
-        // Unparsable cost, price or stock become 0 without warning.
-        decimal.TryParse(TxtCosto.Text, out var costo);
-        decimal.TryParse(TxtPrecioVenta.Text, out var venta);
-        int.TryParse(TxtStockInicial.Text, out var stockInicial);
+        // Empty cost, price or stock count as 0; text that does not parse is refused rather than
+        // saved as 0.
+        bool costoOk = decimal.TryParse(TxtCosto.Text, out var costo) || string.IsNullOrWhiteSpace(TxtCosto.Text);
+        bool ventaOk = decimal.TryParse(TxtPrecioVenta.Text, out var venta) || string.IsNullOrWhiteSpace(TxtPrecioVenta.Text);
+        bool stockOk = int.TryParse(TxtStockInicial.Text, out var stockInicial) || string.IsNullOrWhiteSpace(TxtStockInicial.Text);
+        if (!costoOk || !ventaOk || !stockOk)
+        {
+            MessageBox.Show("Ingrese el costo, el precio de venta y el stock inicial como números válidos.",
+                "Datos Incompletos", MessageBoxButton.OK, MessageBoxImage.Warning);
+            return;
+        }
 
         var talles = TxtTalles.Text.Split(',', StringSplitOptions.RemoveEmptyEntries)
             .Select(t => t.Trim()).Where(t => !string.IsNullOrEmpty(t)).ToList();
@@ -187,13 +195,14 @@ public partial class NuevaPrendaDialog : Window
             {
                 foreach (var color in colores)
                 {
-                    // The barcode is "779" plus nine random digits, twelve characters in all;
-                    // nothing here checks it against existing barcodes.
-                    var codigoBarras = "779" + rng.Next(100000000, 999999999).ToString();
-                    // SKU takes at most the first three letters of the colour, so colours sharing
-                    // a prefix under the same size produce the same SKU. Example: style "ab12",
-                    // size "m", colour "Negro" gives "AB12-M-NEG".
+                    // An EAN-13 code, "779" plus nine random digits and the check digit.
+                    var codigoBarras = ArticuloVariante.GenerarCodigoBarras(rng);
+                    // SKU takes at most the first three letters of the colour. Example: style
+                    // "ab12", size "m", colour "Negro" gives "AB12-M-NEG"; a second colour with the
+                    // same prefix under that size gets "AB12-M-NEG-2".
                     var sku = $"{codigoEstilo.ToUpper()}-{talle.ToUpper()}-{color.ToUpper().Substring(0, System.Math.Min(3, color.Length))}";
+                    var skuBase = sku;
+                    for (int n = 2; articulo.Variantes.Any(x => x.SKU == sku); n++) sku = $"{skuBase}-{n}";
                     
                     articulo.Variantes.Add(new ArticuloVariante
                     {
