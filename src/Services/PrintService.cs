@@ -280,13 +280,13 @@ namespace ZalmeTro.Services
                     // produced.
                     foreach (var v in ventas.Take(38))
                     {
-                        string docName = v.Cliente?.NombreCompleto ?? "Consumidor Final";
+                        string cliente = v.Cliente?.NombreCompleto ?? "Consumidor Final";
                         // The customer name is cut to 22 characters to stay within its column.
-                        if (docName.Length > 22) docName = docName.Substring(0, 22);
+                        if (cliente.Length > 22) cliente = cliente.Substring(0, 22);
 
                         g.DrawString(v.NumeroTicket, fontMicro, Brushes.Black, 40, rowY);
                         g.DrawString(v.FechaHora.ToString("dd/MM/yy HH:mm"), fontMicro, Brushes.Black, 130, rowY);
-                        g.DrawString(docName, fontMicro, Brushes.Black, 250, rowY);
+                        g.DrawString(cliente, fontMicro, Brushes.Black, 250, rowY);
                         g.DrawString(v.MetodoPago, fontMicro, Brushes.Black, 430, rowY);
                         g.DrawString($"${v.Total:N0}", fontTotalFila, Brushes.DarkGreen, 570, rowY);
                         // Returns are highlighted in red only when Estado is exactly "Devolucion".

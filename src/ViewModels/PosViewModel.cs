@@ -213,11 +213,11 @@ public class PosViewModel : ViewModelBase
         BilleteRapidoCommand = new RelayCommand(p =>
         {
             if (p is null) return;
-            if (decimal.TryParse(p.ToString(), out var mbilled))
+            if (decimal.TryParse(p.ToString(), out var billete))
             {
                 // Each quick-bill press adds to the amount received, so pressing 1000 twice means
                 // 2000 was handed over.
-                MontoRecibido += mbilled;
+                MontoRecibido += billete;
             }
         });
 
@@ -330,8 +330,8 @@ public class PosViewModel : ViewModelBase
             // Exact active barcode takes priority. Otherwise a lone suggestion is added, so Enter
             // picks the only text match.
             var v = db.ArticuloVariantes
-                .Include(var => var.Articulo).ThenInclude(a => a.Marca)
-                .FirstOrDefault(var => var.CodigoBarras == codigo && var.Activo);
+                .Include(x => x.Articulo).ThenInclude(a => a.Marca)
+                .FirstOrDefault(x => x.CodigoBarras == codigo && x.Activo);
 
             if (v != null)
             {

@@ -155,7 +155,7 @@ public class ReportesViewModel : ViewModelBase
             // Top prendas
             TopPrendas.Clear();
             // Grouping and ranking leave out cancelled and returned sales, like the totals above.
-            var groupedPr = ventasValidas.SelectMany(v => v.Detalles)
+            var groupedPrendas = ventasValidas.SelectMany(v => v.Detalles)
                 .GroupBy(it => $"{it.Descripcion} [{it.Talle}/{it.Color}]")
                 .Select(g => new ReporteFilaPrenda
                 {
@@ -167,9 +167,9 @@ public class ReportesViewModel : ViewModelBase
                 .OrderByDescending(x => x.Cantidad)
                 .ToList();
 
-            foreach (var g in groupedPr.Take(25)) TopPrendas.Add(g);
+            foreach (var g in groupedPrendas.Take(25)) TopPrendas.Add(g);
             // Every garment of the valid sales counts, not only the 25 ranked rows.
-            TotalGanancia = groupedPr.Sum(p => p.Ganancia);
+            TotalGanancia = groupedPrendas.Sum(p => p.Ganancia);
 
             // Ventas por Día
             VentasPorDia.Clear();

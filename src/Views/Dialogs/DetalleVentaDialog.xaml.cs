@@ -134,7 +134,7 @@ namespace ZalmeTro.Views.Dialogs
                     // Lines without a variant are not restocked.
                     if (det.ArticuloVarianteId.HasValue)
                     {
-                        var av = context.ArticuloVariantes.FirstOrDefault(av => av.Id == det.ArticuloVarianteId.Value);
+                        var av = context.ArticuloVariantes.FirstOrDefault(x => x.Id == det.ArticuloVarianteId.Value);
                         if (av != null)
                         {
                             av.StockActual += det.Cantidad;
@@ -173,7 +173,7 @@ namespace ZalmeTro.Views.Dialogs
                 // 3. Descontar de cuenta corriente
                 if (ventaDb.ClienteId.HasValue && ventaDb.MontoCuentaCorriente > 0)
                 {
-                    var c = context.Clientes.FirstOrDefault(c => c.Id == ventaDb.ClienteId.Value);
+                    var c = context.Clientes.FirstOrDefault(x => x.Id == ventaDb.ClienteId.Value);
                     if (c != null)
                     {
                         c.SaldoCuentaCorriente -= ventaDb.MontoCuentaCorriente;

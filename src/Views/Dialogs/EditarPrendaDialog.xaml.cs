@@ -107,12 +107,12 @@ namespace ZalmeTro.Views.Dialogs
             // Prices are typed and shown in the "N0" format with '.' as the thousands separator
             // and ',' as the decimal separator. Dots are stripped and the comma becomes '.', so
             // the text parses under InvariantCulture. For example, "12.500,5" becomes "12500.5".
-            string c = (TxtCosto?.Text ?? "0").Replace(".", "").Replace(",", ".");
-            string v = (TxtPrecioVenta?.Text ?? "0").Replace(".", "").Replace(",", ".");
+            string costoTexto = (TxtCosto?.Text ?? "0").Replace(".", "").Replace(",", ".");
+            string ventaTexto = (TxtPrecioVenta?.Text ?? "0").Replace(".", "").Replace(",", ".");
             
             decimal costo, venta;
-            if (decimal.TryParse(c, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out costo) &&
-                decimal.TryParse(v, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out venta) &&
+            if (decimal.TryParse(costoTexto, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out costo) &&
+                decimal.TryParse(ventaTexto, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out venta) &&
                 costo > 0)
             {
                 // This is markup on cost, not margin on sale price. For example, cost 10000 and
@@ -179,13 +179,13 @@ namespace ZalmeTro.Views.Dialogs
             }
 
             var random = new Random();
-            string p1 = TxtCodigoEstilo.Text.Trim().ToUpper();
+            string codigoEstilo = TxtCodigoEstilo.Text.Trim().ToUpper();
             // An EAN-13 code, "779" plus nine random digits and the check digit.
-            string bar = ArticuloVariante.GenerarCodigoBarras(random);
+            string codigoBarras = ArticuloVariante.GenerarCodigoBarras(random);
             // The SKU is built as STYLE-SIZE-first three letters of the colour, for example
             // "AB12-M-ROJ". A colour shorter than three characters is used whole, and one already
             // in the grid gets a number, as in "AB12-M-ROJ-2".
-            string sku = $"{p1}-{talle.ToUpper()}-{color.ToUpper().Substring(0, Math.Min(3, color.Length))}";
+            string sku = $"{codigoEstilo}-{talle.ToUpper()}-{color.ToUpper().Substring(0, Math.Min(3, color.Length))}";
             string skuBase = sku;
             for (int n = 2; VariantesLista.Any(x => x.SKU == sku); n++) sku = $"{skuBase}-{n}";
 
@@ -196,7 +196,7 @@ namespace ZalmeTro.Views.Dialogs
                 Color = color,
                 StockActual = stock,
                 StockMinimo = 2,
-                CodigoBarras = bar,
+                CodigoBarras = codigoBarras,
                 SKU = sku,
                 Activo = true
             };
@@ -219,11 +219,11 @@ namespace ZalmeTro.Views.Dialogs
                 return;
             }
 
-            string c = (TxtCosto?.Text ?? "0").Replace(".", "").Replace(",", ".");
-            string v = (TxtPrecioVenta?.Text ?? "0").Replace(".", "").Replace(",", ".");
+            string costoTexto = (TxtCosto?.Text ?? "0").Replace(".", "").Replace(",", ".");
+            string ventaTexto = (TxtPrecioVenta?.Text ?? "0").Replace(".", "").Replace(",", ".");
             // An empty price counts as 0; text that does not parse is refused rather than saved as 0.
-            bool costoOk = decimal.TryParse(c, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out decimal costo) || string.IsNullOrWhiteSpace(c);
-            bool ventaOk = decimal.TryParse(v, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out decimal venta) || string.IsNullOrWhiteSpace(v);
+            bool costoOk = decimal.TryParse(costoTexto, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out decimal costo) || string.IsNullOrWhiteSpace(costoTexto);
+            bool ventaOk = decimal.TryParse(ventaTexto, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out decimal venta) || string.IsNullOrWhiteSpace(ventaTexto);
             if (!costoOk || !ventaOk)
             {
                 MessageBox.Show("Ingrese el costo y el precio de venta como números válidos.", "Validación", MessageBoxButton.OK, MessageBoxImage.Warning);

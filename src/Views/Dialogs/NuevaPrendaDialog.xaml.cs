@@ -116,15 +116,14 @@ public partial class NuevaPrendaDialog : Window
         // loading, before this element exists.
         if (TxtResumenVariantes == null) return;
 
-        var totalTalles = (TxtTalles.Text ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries)
+        var talles = (TxtTalles.Text ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries)
             .Select(t => t.Trim()).Where(t => !string.IsNullOrEmpty(t)).ToList();
             
-        var totalColores = (TxtColores.Text ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries)
+        var colores = (TxtColores.Text ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries)
             .Select(c => c.Trim()).Where(c => !string.IsNullOrEmpty(c)).ToList();
 
         // Standard: talles × colores (pantalones/remeras). If no colors, just talles.
-        var totalVariantes = (totalTalles.Count > 0 ? totalTalles.Count : 0) 
-                           * (totalColores.Count > 0 ? totalColores.Count : 1);
+        var totalVariantes = talles.Count * (colores.Count > 0 ? colores.Count : 1);
 
         TxtResumenVariantes.Text = $"Se generarán: {totalVariantes} combinaciones con códigos EAN-13";
     }
