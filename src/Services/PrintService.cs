@@ -345,10 +345,9 @@ namespace ZalmeTro.Services
                     Graphics? g = ev.Graphics;
                     if (g == null) return;
                     
-                    // Both widths currently use the same 8.5 pt font. Only the column count from
+                    // Both widths use the same 8.5 pt font. Only the column count from
                     // GetColumnWidth distinguishes them.
-                    bool is58 = anchoTicket == "58mm";
-                    using Font fontTicket = new Font("Lucida Console", is58 ? 8.5f : 8.5f, FontStyle.Regular);
+                    using Font fontTicket = new Font("Lucida Console", 8.5f, FontStyle.Regular);
                     
                     float x = 5f;
                     float y = 10f;

@@ -76,9 +76,7 @@ namespace ZalmeTro.Services
         {
             try
             {
-                using var handler = new HttpClientHandler();
-
-                using var client = new HttpClient(handler)
+                using var client = new HttpClient
                 {
                     Timeout = TimeSpan.FromSeconds(6)
                 };
@@ -90,8 +88,7 @@ namespace ZalmeTro.Services
                     PropertyNameCaseInsensitive = true
                 };
 
-                var info = JsonSerializer.Deserialize<UpdateInfo>(json, options);
-                return info;
+                return JsonSerializer.Deserialize<UpdateInfo>(json, options);
             }
             catch(Exception ex)
             {

@@ -55,8 +55,7 @@ namespace ZalmeTro.Views.Dialogs
             if (Directory.Exists(tempExtractPath)) Directory.Delete(tempExtractPath, true);
 
             // Descargar el archivo
-            var handler = new HttpClientHandler();
-            using var client = new HttpClient(handler);
+            using var client = new HttpClient();
             using var response = await client.GetAsync(url, HttpCompletionOption.ResponseHeadersRead, _cts.Token);
             response.EnsureSuccessStatusCode();
 
