@@ -13,7 +13,7 @@ namespace ZalmeTro.Services
 {
     public static class PrintService
     {
-        private const string SuiteVersionFooter = "LORVOTRO Suite v1.4.5 - www.suite.example";
+        private const string SuiteVersionFooter = "LORVOTRO Suite v" + App.VersionString + " - www.suite.example";
 
         /// <summary>
         /// Obtiene la lista de impresoras instaladas en Windows.
@@ -211,7 +211,7 @@ namespace ZalmeTro.Services
                     // Footer positions assume an A4 page in the default hundredths-of-an-inch
                     // units.
                     g.DrawLine(Pens.LightGray, 50, 1000, 750, 1000);
-                    g.DrawString("LORVOTRO Suite v1.4.5 - www.suite.example • Software de Gestión y Punto de Venta", fontNormal, Brushes.Gray, 50, 1010);
+                    g.DrawString(SuiteVersionFooter + " • Software de Gestión y Punto de Venta", fontNormal, Brushes.Gray, 50, 1010);
 
                     ev.HasMorePages = false;
                 };
@@ -297,7 +297,7 @@ namespace ZalmeTro.Services
                     }
 
                     g.DrawLine(Pens.Gray, 40, 1030, 760, 1030);
-                    g.DrawString("LORVOTRO Suite v1.4.5 - www.suite.example • Software POS & Gestión Comercial", fontNormal, Brushes.Gray, 40, 1040);
+                    g.DrawString(SuiteVersionFooter + " • Software POS & Gestión Comercial", fontNormal, Brushes.Gray, 40, 1040);
 
                     ev.HasMorePages = false;
                 };

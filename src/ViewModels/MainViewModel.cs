@@ -10,7 +10,7 @@ namespace ZalmeTro.ViewModels
     public class MainViewModel : ViewModelBase
     {
         private ViewModelBase _currentView = null!;
-        public string AppVersionTexto => "v1.4.5 Oficial (Win64)";
+        public string AppVersionTexto => $"v{App.VersionString} Oficial (Win64)";
 
         public ViewModelBase CurrentView
         {

@@ -13,7 +13,7 @@ public partial class LoginWindow : Window
     public LoginWindow()
     {
         InitializeComponent();
-        TxtVersionLabel.Text = "v1.4.5 Oficial";
+        TxtVersionLabel.Text = $"v{App.VersionString} Oficial";
         CargarUsuarios();
         CargarInfoLicencia();
     }

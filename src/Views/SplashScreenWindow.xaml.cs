@@ -15,7 +15,7 @@ public partial class SplashScreenWindow : Window
     public SplashScreenWindow()
     {
         InitializeComponent();
-        TxtVersionLabel.Text = "v1.4.5 Oficial (Win64)";
+        TxtVersionLabel.Text = $"v{App.VersionString} Oficial (Win64)";
         CargarNombreComercio();
         IniciarCarga();
     }
