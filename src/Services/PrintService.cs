@@ -49,21 +49,21 @@ namespace ZalmeTro.Services
         {
             if (config == null) config = ObtenerConfig();
             List<string> lineas = GenerarLineasTicketVenta(venta, config);
-            EnviarADocumentoImpresion(lineas, config.ImpresoraTickets, config.AnchoTicket);
+            EnviarADocumentoImpresion(lineas, config.ImpresoraTickets);
         }
 
         public static void ImprimirTicketDevolucion(Venta venta, ConfiguracionComercio? config = null)
         {
             if (config == null) config = ObtenerConfig();
             List<string> lineas = GenerarLineasTicketDevolucion(venta, config);
-            EnviarADocumentoImpresion(lineas, config.ImpresoraTickets, config.AnchoTicket);
+            EnviarADocumentoImpresion(lineas, config.ImpresoraTickets);
         }
 
         public static void ImprimirArqueoCaja(CajaSesion sesion, List<MovimientoCaja> movs, ConfiguracionComercio? config = null)
         {
             if (config == null) config = ObtenerConfig();
             List<string> lineas = GenerarLineasArqueo(sesion, movs, config);
-            EnviarADocumentoImpresion(lineas, config.ImpresoraTickets, config.AnchoTicket);
+            EnviarADocumentoImpresion(lineas, config.ImpresoraTickets);
         }
 
         public static void ImprimirTicketPrueba(ConfiguracionComercio? config = null)
@@ -91,7 +91,7 @@ namespace ZalmeTro.Services
                 "",
                 ""
             };
-            EnviarADocumentoImpresion(lineas, config.ImpresoraTickets, config.AnchoTicket);
+            EnviarADocumentoImpresion(lineas, config.ImpresoraTickets);
         }
 
         public static void ImprimirEtiquetaVariante(ArticuloVariante v, int copias = 1, ConfiguracionComercio? config = null)
@@ -329,7 +329,7 @@ namespace ZalmeTro.Services
             }
         }
 
-        private static void EnviarADocumentoImpresion(List<string> lineas, string nombreImpresora, string anchoTicket)
+        private static void EnviarADocumentoImpresion(List<string> lineas, string nombreImpresora)
         {
             try
             {
